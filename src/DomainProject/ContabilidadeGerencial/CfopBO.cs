@@ -1,7 +1,4 @@
 using Constantes;
-using DataTransferObjects.Base;
-using DataTransferObjects.ContabilidadeGerencial;
-using Logger;
 
 namespace Domain.ContabilidadeGerencial
 {

@@ -1,0 +1,7 @@
+namespace DataTransfer.DTO
+{
+    public class ItemDeEstoqueDTO
+    {
+        public int Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataTransfer.DTO
+{
+    public class LocalDeArmazenagemDTO
+    {
+        public int Id { get; set; }
+    }
+}

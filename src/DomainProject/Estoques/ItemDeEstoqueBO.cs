@@ -1,0 +1,10 @@
+namespace Domain.Estoques
+{
+    public class ItemDeEstoqueBO : BasicBO
+    {
+        public string Nome { get; set; }
+        public int IdUnidade { get; set; }
+        public UnidadeBO Unidade { get; set; }
+        public GrupoDeEstoqueBO GrupoDeEstoque { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domain.Estoques
+{
+    public class UnidadeBO : BasicBO
+    {
+        public string Abreviatura { get; set; }
+    }
+}

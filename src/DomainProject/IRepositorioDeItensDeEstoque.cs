@@ -1,0 +1,9 @@
+using Domain.Estoques;
+
+namespace Domain
+{
+    public interface IRepositorioDeItensDeEstoque
+    {
+        ItemDeEstoqueBO Consulta(int id);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Domain
+{
+    public interface IRepositorioDeUsuarios
+    {
+        UsuarioBO ConsultaUsuarioDaSessao();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Domain
+{
+    public class UsuarioBO : BasicBO
+    {
+    }
+}
