@@ -50,7 +50,7 @@ namespace Domain.Estoques
                     if (item.ValorMovimento != valorMovimento)
                     {
                         item.ValorMovimento = valorMovimento;
-                        eventos.Add(new EventoBO { Origem = item.Origem, IdOrigem = item.IdOrigem, Repositorio = repositorio });
+                        eventos.Add(new EventoBO { Origem = item.Origem, IdOrigem = item.IdOrigem });
                     }
 
                     quantidade -= item.QuantidadeMovimento;
