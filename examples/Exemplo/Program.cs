@@ -20,7 +20,7 @@ repositorio.Movimentos.Add(new MovimentoDeEstoqueBO { IdItem = 2, IdLocal = 1, N
 
 var data = new DateTime(2026, 12, 10);
 var local = new LocalDeArmazenagemDTO { Id = 1 };
-EstoqueDTO estoque(int idItem, string lote, decimal quantidade) => new EstoqueDTO { ItemDeEstoque = new ItemDeEstoqueDTO { Id = idItem }, LocalDeArmazenagem = local, NumeroDoLote = lote, Quantidade = quantidade };
+T estoque<T>(int idItem, string lote, decimal quantidade) where T : EstoqueDTO, new() => new T { ItemDeEstoque = new ItemDeEstoqueDTO { Id = idItem }, LocalDeArmazenagem = local, NumeroDoLote = lote, Quantidade = quantidade };
 void imprime(LancamentoContabilBO lancamento)
 {
     Console.WriteLine($"  Lançamento {lancamento.NumeroDocumento}: ano {lancamento.IdAnoAgricola}, empresa {lancamento.IdEmpresa}, valor {lancamento.Valor:N2}");
@@ -29,9 +29,9 @@ void imprime(LancamentoContabilBO lancamento)
 }
 
 Console.WriteLine("Fabricação de 300 KG de RAÇÃO com 200 KG de SOJA e 500 KG de MILHO");
-var fabricacaoDTO = new FabricacaoDTO { Data = data, NumeroProducao = "P-1", Produto = estoque(3, "R-01", 300) };
-fabricacaoDTO.MateriasPrimas.Add(new FabricacaoDTO.MateriaPrimaDTO { ItemDeEstoque = new ItemDeEstoqueDTO { Id = 1 }, LocalDeArmazenagem = local, NumeroDoLote = "S-01", Quantidade = 200 });
-fabricacaoDTO.MateriasPrimas.Add(new FabricacaoDTO.MateriaPrimaDTO { ItemDeEstoque = new ItemDeEstoqueDTO { Id = 2 }, LocalDeArmazenagem = local, NumeroDoLote = "M-01", Quantidade = 500 });
+var fabricacaoDTO = new FabricacaoDTO { Data = data, NumeroProducao = "P-1", Produto = estoque<EstoqueDTO>(3, "R-01", 300) };
+fabricacaoDTO.MateriasPrimas.Add(estoque<FabricacaoDTO.MateriaPrimaDTO>(1, "S-01", 200));
+fabricacaoDTO.MateriasPrimas.Add(estoque<FabricacaoDTO.MateriaPrimaDTO>(2, "M-01", 500));
 var fabricacao = new FabricacaoBO { Repositorio = repositorio };
 fabricacao.Atualiza(fabricacaoDTO);
 fabricacao.Id = 1;
@@ -42,9 +42,9 @@ foreach (var m in movimentos)
 imprime(fabricacao.Contabiliza(movimentos));
 
 Console.WriteLine("Beneficiamento de 400 KG de SOJA em 370 KG de SOJA BENEFICIADA e 30 KG de RESÍDUO");
-var beneficiamentoDTO = new BeneficiamentoDTO { Data = data, MateriaPrima = estoque(1, "S-01", 400) };
-beneficiamentoDTO.Produtos.Add(new BeneficiamentoDTO.ProdutoDTO { ItemDeEstoque = new ItemDeEstoqueDTO { Id = 4 }, LocalDeArmazenagem = local, NumeroDoLote = "SB-01", Quantidade = 370 });
-beneficiamentoDTO.Produtos.Add(new BeneficiamentoDTO.ProdutoDTO { ItemDeEstoque = new ItemDeEstoqueDTO { Id = 5 }, LocalDeArmazenagem = local, Quantidade = 30 });
+var beneficiamentoDTO = new BeneficiamentoDTO { Data = data, MateriaPrima = estoque<EstoqueDTO>(1, "S-01", 400) };
+beneficiamentoDTO.Produtos.Add(estoque<BeneficiamentoDTO.ProdutoDTO>(4, "SB-01", 370));
+beneficiamentoDTO.Produtos.Add(estoque<BeneficiamentoDTO.ProdutoDTO>(5, null, 30));
 var beneficiamento = new BeneficiamentoBO { Repositorio = repositorio };
 beneficiamento.Atualiza(beneficiamentoDTO);
 beneficiamento.Id = 1;
