@@ -311,22 +311,22 @@ namespace Domain.Estoques
 
             foreach (var movimento in movimentosSaida)
             {
-                var partidaDebito = new LancamentoContabilBO.Partida
+                var partidaCredito = new LancamentoContabilBO.Partida
                 {
                     IdContaContabil = movimento.ItemDeEstoque.GrupoDeEstoque.IdContaContabil,
                     ValorCredito = movimento.Valor
                 };
 
-                lancamento.AdicionaPartida(partidaDebito);
+                lancamento.AdicionaPartida(partidaCredito);
             }
 
-            var partidaCredito = new LancamentoContabilBO.Partida
+            var partidaDebito = new LancamentoContabilBO.Partida
             {
                 IdContaContabil = movimentoEntrada.ItemDeEstoque.GrupoDeEstoque.IdContaContabil,
                 ValorDebito = movimentoEntrada.Valor
             };
 
-            lancamento.AdicionaPartida(partidaCredito);
+            lancamento.AdicionaPartida(partidaDebito);
 
             lancamento.Valida();
 
